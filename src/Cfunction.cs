@@ -358,13 +358,13 @@ namespace ValidateRegister
             {    //Name及Version 存在的才要輸出
                 if (!string.IsNullOrEmpty(drvTemp.DisplayName) && !string.IsNullOrEmpty(drvTemp.DisplayVersion))
                 {
+                    // Commas become spaces because the caller writes each entry as a
+                    // comma-separated name, version and date row.
+                    drvTemp.DisplayName = drvTemp.DisplayName.Replace(",", " ");
                     // A name already in the list, compared ignoring case, is skipped, so the first
                     // key walked wins.
                     if (!DriversListInReg.Exists(x => x.DisplayName.Equals(drvTemp.DisplayName, StringComparison.OrdinalIgnoreCase)))
                     {
-                        // Commas become spaces because the caller writes each entry as a
-                        // comma-separated name, version and date row.
-                        drvTemp.DisplayName = drvTemp.DisplayName.Replace(",", " ");
                         //加入庫存日期
                         if (string.IsNullOrEmpty(drvTemp.InstallDate))
                         {

@@ -61,7 +61,9 @@ namespace ValidateRegister.Tests
             RegistryKey user = Registry.CurrentUser, machine = Registry.LocalMachine;
             WriteEntry(user, Uninstall, "VRTestKept", "DisplayName", "VRTest Kept", "DisplayVersion", "1.0", "InstallDate", "20200131");
             WriteEntry(user, Uninstall, "VRTestTwice", "DisplayName", "VRTest Twice", "DisplayVersion", "3.0");
+            WriteEntry(user, Uninstall, "VRTestComma", "DisplayName", "Acme, Viewer", "DisplayVersion", "3.1");
             WriteEntry(machine, Uninstall, "VRTestTwiceMachine", "DisplayName", "VRTEST TWICE", "DisplayVersion", "2.0");
+            WriteEntry(machine, Uninstall, "VRTestCommaMachine", "DisplayName", "ACME, VIEWER", "DisplayVersion", "2.0");
             WriteEntry(machine, Uninstall, "VRTestUpdate", "DisplayName", "VRTest Update", "DisplayVersion", "1", "ReleaseType", "Update");
             WriteEntry(machine, Uninstall, "VRTestChild", "DisplayName", "VRTest Child", "DisplayVersion", "1", "ParentDisplayName", "VRTest Kept");
             WriteEntry(machine, Uninstall, "VRTestSystem", "DisplayName", "VRTest System", "DisplayVersion", "1", "SystemComponent", 1);
@@ -75,10 +77,12 @@ namespace ValidateRegister.Tests
 
             Assert.Equal("VRTest Kept,1.0,2020/01/31", row("VRTest Kept"));
             Assert.Equal("VRTest Twice,3.0,", row("VRTest Twice"));
+            // A comma becomes a space before the name is compared with those already listed.
+            Assert.Equal("Acme  Viewer,3.1,", row("Acme  Viewer"));
             Assert.Equal("VRTest Visible,1,2021/01/01", row("VRTest Visible"));
             Assert.Equal("Orgin – VRTest Game, ," + WindowsInstallDate, row("Orgin – VRTest Game"));
             Assert.Equal("VRTest Wow,2," + WindowsInstallDate, row("VRTest Wow"));
-            Assert.DoesNotContain(list, d => new[] { "VRTEST TWICE", "VRTest Update", "VRTest Child", "VRTest System", "VRTest NoVersion" }.Contains(d.DisplayName));
+            Assert.DoesNotContain(list, d => new[] { "VRTEST TWICE", "ACME  VIEWER", "VRTest Update", "VRTest Child", "VRTest System", "VRTest NoVersion" }.Contains(d.DisplayName));
         }
     }
 }
