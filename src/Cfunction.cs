@@ -417,9 +417,9 @@ namespace ValidateRegister
 
                                 FileInfo info = new FileInfo(detect_full_path);
                                 drvTemp.InstallDate = info.LastAccessTime.ToString("yyyy/MM/dd");
-                                // FileInfo reports a time at the start of 1601 for a file that
-                                // does not exist, so the Windows install date is used instead.
-                                if (info.LastAccessTime.Year == 1601)
+                                // FileInfo reports a UTC time at the start of 1601 for a file
+                                // that does not exist, so the Windows install date is used instead.
+                                if (info.LastAccessTimeUtc.Year == 1601)
                                     drvTemp.InstallDate = GetWindowsInstallDate();
                             }
                             catch

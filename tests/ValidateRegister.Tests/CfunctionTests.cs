@@ -8,7 +8,8 @@ namespace ValidateRegister.Tests
 {
     /// <summary>
     /// Runs against Mono's file-backed registry. Every test sets the Windows install date, and
-    /// Dispose removes that value and the uninstall keys that the tests write.
+    /// Dispose removes that value and the uninstall keys that the tests write and restores the
+    /// time zone.
     /// </summary>
     public class CfunctionTests : IDisposable
     {
@@ -18,6 +19,7 @@ namespace ValidateRegister.Tests
         const string WindowsInstallDate = "2020/09/13";
 
         readonly List<Tuple<RegistryKey, string>> written = new List<Tuple<RegistryKey, string>>();
+        readonly string timeZone = Environment.GetEnvironmentVariable("TZ");
 
         public CfunctionTests()
         {
@@ -28,6 +30,8 @@ namespace ValidateRegister.Tests
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("TZ", timeZone);
+            TimeZoneInfo.ClearCachedData();
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(CurrentVersion, true))
                 key?.DeleteValue("InstallDate", false);
             foreach (var entry in written)
@@ -72,6 +76,9 @@ namespace ValidateRegister.Tests
             WriteEntry(machine, Uninstall, "VRTestGame", "DisplayName", "VRTest Game", "Publisher", "Electronic Arts");
             WriteEntry(machine, Wow6432Uninstall, "VRTestWow", "DisplayName", "VRTest Wow", "DisplayVersion", "2", "UninstallString", @"""C:\VRTest\missing.exe"" /x");
 
+            // West of UTC, the 1601 time that FileInfo gives a missing file falls in 1600 locally.
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
             List<Driver> list = Cfunction.GetInstalledApplicationList();
             Func<string, string> row = name => string.Join(",", list.Where(d => d.DisplayName == name).Select(d => d.DisplayName + "," + d.DisplayVersion + "," + d.InstallDate));
 
