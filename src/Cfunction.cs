@@ -162,10 +162,10 @@ namespace ValidateRegister
         }
 
         /// <summary>
-        /// Starts at the current UTC time. GetInstalledUWPList raises it to any package install
-        /// date that parses as later.
+        /// Starts at the earliest date. GetInstalledUWPList raises it to any package install date
+        /// that parses as later.
         /// </summary>
-        internal static DateTime UWPInstallDate = DateTime.UtcNow;
+        internal static DateTime UWPInstallDate = DateTime.MinValue;
         /// <summary>
         /// Lists the store packages registered to the current user's SID, one Driver per package,
         /// sorted by name. If PackageManager throws, the list is empty. A package whose Id or
