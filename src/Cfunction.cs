@@ -148,7 +148,7 @@ namespace ValidateRegister
                     {
                         // The serial and the version are joined with CRLF, so the returned value
                         // spans two lines.
-                        strReturn = File.ReadAllText(Path.Combine(oem_path, "HddImageSN.txt")).Trim() + "\r\n" + File.ReadAllText(Path.Combine(oem_path, "HDIver.txt").Trim());
+                        strReturn = File.ReadAllText(Path.Combine(oem_path, "HddImageSN.txt")).Trim() + "\r\n" + File.ReadAllText(Path.Combine(oem_path, "HDIver.txt")).Trim();
                     }
                 }
             }
@@ -400,7 +400,7 @@ namespace ValidateRegister
                                 {
                                     if (arr_uninst[i].ToLower().Contains(".exe"))
                                     {
-                                        detect_full_path = detect_full_path + "\\" + arr_uninst[i].Replace("\"", "").Substring(0, arr_uninst[i].Replace("\"", "").IndexOf(".exe")) + ".exe";
+                                        detect_full_path = detect_full_path + "\\" + arr_uninst[i].Replace("\"", "").Substring(0, arr_uninst[i].Replace("\"", "").IndexOf(".exe", StringComparison.OrdinalIgnoreCase)) + ".exe";
                                         break;
                                     }
                                     else
