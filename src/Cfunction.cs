@@ -326,7 +326,7 @@ namespace ValidateRegister
                     ParentDisplayName = subkey.GetValue("ParentDisplayName") as string,
                     SystemComponent = subkey.GetValue("SystemComponent") as int?,
                     UninstallString = subkey.GetValue("UninstallString") as string,
-                }; ;
+                };
             }
 
             // Entries from the three listed publishers get the same defaults as the marker entries
@@ -456,7 +456,7 @@ namespace ValidateRegister
         /// </summary>
         public static string GetWindowsInstallDate()
         {
-            string strDate = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion", "InstallDate", "").ToString()                 ;
+            string strDate = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion", "InstallDate", "").ToString();
             string strReturn = DateTime.Now.ToString("yyyy/MM/dd");
             if (strDate != ""){
                 DateTime start = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
