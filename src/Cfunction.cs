@@ -26,7 +26,7 @@ namespace ValidateRegister
     class Cfunction
     {
         [DllImport("wininet", CharSet = CharSet.Auto)]
-        public static extern bool InternetGetConnectedState(out int conState, int reder);
+        public static extern bool InternetGetConnectedState(out int conState, int reserved);
 
         public static bool IsConnectedToInternet()
         {
