@@ -75,8 +75,7 @@ namespace ValidateRegister
 
             if (Registry.GetValue(App.str_OnePELRAVEL, "BootTime", null) != null)
             {
-                string str_time = "";
-                str_time = Registry.GetValue(App.str_OnePELRAVEL, "BootTime", null).ToString();
+                string str_time = Registry.GetValue(App.str_OnePELRAVEL, "BootTime", null).ToString();
                 // BootTime is parsed in the current culture and written with the invariant
                 // culture, so its separators are always slashes.
                 str_time = DateTime.Parse(str_time).ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture);

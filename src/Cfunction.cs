@@ -376,10 +376,9 @@ namespace ValidateRegister
                             {
                                 string[] arr_uninst = null;
                                 string detect_full_path = "C:";
-                                MatchCollection matches = null;
                                 Regex searchTerm = new Regex(detect_full_path);
 
-                                matches = searchTerm.Matches(drvTemp.UninstallString.ToUpper());
+                                MatchCollection matches = searchTerm.Matches(drvTemp.UninstallString.ToUpper());
                                 // When the uppercased string contains C: two or more times, only
                                 // the text after the last C: is split, so the last path wins. For
                                 // example, "C:\Tool\x.exe C:\App\y.exe" yields C:\App\y.exe.
