@@ -105,7 +105,7 @@ namespace ValidateRegister
             ansConvertStringBulder.Append(Environment.NewLine);
             // The file name gets a (non-OEM) prefix when GetHdiVersion finds nothing. The same
             // barcode writes to the same file on every run, replacing the earlier one.
-            String stt_path = Path.Combine(App.str_log_path, (Cfunction.GetHdiVersion().Equals("") ? "(non-OEM)" : "") + App.str_Barcode + ".csv");
+            String str_csv_path = Path.Combine(App.str_log_path, (Cfunction.GetHdiVersion().Equals("") ? "(non-OEM)" : "") + App.str_Barcode + ".csv");
 
             if (e.Error == null && e.Result != null)
             {   //成功與否
@@ -115,11 +115,11 @@ namespace ValidateRegister
                 {   //成功了也要輸出到執行的路徑下
                     try
                     {
-                        File.WriteAllText(stt_path, ansConvertStringBulder.ToString(), System.Text.Encoding.UTF8);
+                        File.WriteAllText(str_csv_path, ansConvertStringBulder.ToString(), System.Text.Encoding.UTF8);
                     }
                     catch
                     {   //防止檔案被占用
-                        System.Windows.Forms.MessageBox.Show("You must close the file: " + stt_path);
+                        System.Windows.Forms.MessageBox.Show("You must close the file: " + str_csv_path);
                     }
                 }
                 else
@@ -154,7 +154,7 @@ namespace ValidateRegister
 
                     try
                     {
-                        File.WriteAllText(stt_path, ansConvertStringBulder.ToString(), System.Text.Encoding.UTF8);
+                        File.WriteAllText(str_csv_path, ansConvertStringBulder.ToString(), System.Text.Encoding.UTF8);
                         if (b_findRD)
                             MessageBox.Show("Please reserve this notebook for RD analysis.");
                     }
@@ -162,7 +162,7 @@ namespace ValidateRegister
                     {   //防止檔案被占用
                         // Shown when the write fails, for example when the CSV is open in another
                         // program; the process still exits afterwards.
-                        MessageBox.Show("You must close the file: " + stt_path);
+                        MessageBox.Show("You must close the file: " + str_csv_path);
                     }
                 }
             }
